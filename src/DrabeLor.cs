@@ -144,7 +144,7 @@ namespace DrabeLor
                 // not only clans tied to this town. The main hero is excluded so the player gains
                 // no relation change with themself.
                 foreach (var clan in Clan.All)
-                    if (clan.Leader.Culture == thisSettlement.Culture && clan.Leader != Hero.MainHero)
+                    if (clan.Leader?.Culture == thisSettlement.Culture && clan.Leader != Hero.MainHero)
                     {
                         // Towns cost 10 relation per same-culture clan leader; castles cost 5
                         // below.
@@ -165,7 +165,7 @@ namespace DrabeLor
             if (thisSettlement.IsCastle)
             {
                 foreach (var clan in Clan.All)
-                    if (clan.Leader.Culture == thisSettlement.Culture && clan.Leader != Hero.MainHero)
+                    if (clan.Leader?.Culture == thisSettlement.Culture && clan.Leader != Hero.MainHero)
                     {
                         ChangeRelationAction.ApplyPlayerRelation(clan.Leader, -5, true, true);
                         notablesCount++;

@@ -34,7 +34,7 @@ public class PlunderTests
 	}
 
 	static int[] Relations(Settlement settlement) =>
-		settlement.Notables.Concat(Clan.All.Select(c => c.Leader)).Select(h => h.RelationWithPlayer).ToArray();
+		settlement.Notables.Concat(Clan.All.Select(c => c.Leader)).Where(h => h != null).Select(h => h.RelationWithPlayer).ToArray();
 
 	[Fact]
 	public void LoadingPatchesTheSettlementTakenMenu()
@@ -75,6 +75,7 @@ public class PlunderTests
 	public void Plundering(string kind, int treasury, int share, float morale, int clanRelation, string anger)
 	{
 		var settlement = Take(kind);
+		Clan.All.Add(new Clan()); // an eliminated clan has no leader
 		var printed = Printed(() => GamesPart.Pick(Starter, "plunder_settlement"));
 		Assert.Equal((3000f, 15f, 13f, treasury), (settlement.Prosperity, settlement.Town.Security, settlement.Town.Loyalty, settlement.Town.Gold));
 		Assert.Equal((share, morale), (Hero.MainHero.Gold, MobileParty.MainParty.RecentEventsMorale));
