@@ -137,7 +137,7 @@ namespace DrabeLor
                 ChangeRelationAction.ApplyPlayerRelation(notable, -20, false, true);
             // The count starts at zero for both branches; a settlement is not expected to be both
             // town and castle, so only one branch adds to it.
-            var notablesCount = 0;
+            var angeredClanCount = 0;
             if (thisSettlement.IsTown)
             {
                 // Every clan whose leader shares the town's culture is penalised, wherever it is,
@@ -149,13 +149,13 @@ namespace DrabeLor
                         // Towns cost 10 relation per same-culture clan leader; castles cost 5
                         // below.
                         ChangeRelationAction.ApplyPlayerRelation(clan.Leader, -10, true, true);
-                        notablesCount++;
+                        angeredClanCount++;
                     }
 
                 InformationManager.DisplayMessage(new InformationMessage("你的行为激怒了 " +
                                                                          Settlement.CurrentSettlement.Notables.Count
                                                                              .ToString() + " 当地有排面的名人" +
-                                                                         notablesCount.ToString() + " 家族 来自" +
+                                                                         angeredClanCount.ToString() + " 家族 来自" +
                                                                          ((thisSettlement.Culture) + "文化.")));
                 // The menu switch comes last so all changes and messages above apply to the
                 // settlement before the town menu reads it again.
@@ -168,10 +168,10 @@ namespace DrabeLor
                     if (clan.Leader?.Culture == thisSettlement.Culture && clan.Leader != Hero.MainHero)
                     {
                         ChangeRelationAction.ApplyPlayerRelation(clan.Leader, -5, true, true);
-                        notablesCount++;
+                        angeredClanCount++;
                     }
 
-                InformationManager.DisplayMessage(new InformationMessage("Your actions anger " + notablesCount.ToString() +
+                InformationManager.DisplayMessage(new InformationMessage("Your actions anger " + angeredClanCount.ToString() +
                                                                          " clans of " + ((thisSettlement.Culture)?.ToString()) +
                                                                          " culture."));
                 GameMenu.SwitchToMenu("castle"); //This manually "resets" the menu back to castle status
