@@ -76,7 +76,7 @@ namespace DrabeLor
 				int newSecurity = (int)Math.Ceiling(oldSecurity * .25f);
 				// Rounding up means any positive security stays at least 1; e.g. 10 becomes 2.5
 				// and then 3. Zero stays zero.
-				Settlement.CurrentSettlement.Town.Security = ((float)newSecurity);
+				Settlement.CurrentSettlement.Town.Security = newSecurity;
 				
 				//Store old loyalty level to be used below
 				float oldLoyalty = Settlement.CurrentSettlement.Town.Loyalty;
@@ -84,7 +84,7 @@ namespace DrabeLor
 				//Loyalty falls by 75%
 				int newLoyalty = (int)Math.Ceiling(oldLoyalty * .25f);
 				// Same rounding as security: loyalty 50 becomes 13.
-				Settlement.CurrentSettlement.Town.Loyalty = ((float)newLoyalty);
+				Settlement.CurrentSettlement.Town.Loyalty = newLoyalty;
 				
 				//Store old prosperity level to be used below
 				float oldProsperity = Settlement.CurrentSettlement.Prosperity;
@@ -121,7 +121,7 @@ namespace DrabeLor
 		   //<---End:Loot and morale--->
 		   
 		   //<---Begin: Report results of plunder and its effects to player.--->
-             InformationManager.DisplayMessage(new InformationMessage("劫掠 " + ((Settlement.CurrentSettlement)?.ToString()) +
+             InformationManager.DisplayMessage(new InformationMessage("劫掠 " + Settlement.CurrentSettlement +
                                                                       " 已经让它的繁荣度从" +
                                                                       ((int)Math.Ceiling(oldProsperity)).ToString() + "到" +
                                                                       ((int)Math.Ceiling(newProsperity)).ToString() +
@@ -156,7 +156,7 @@ namespace DrabeLor
                                                                          Settlement.CurrentSettlement.Notables.Count
                                                                              .ToString() + " 当地有排面的名人" +
                                                                          angeredClanCount.ToString() + " 家族 来自" +
-                                                                         ((thisSettlement.Culture) + "文化.")));
+                                                                         thisSettlement.Culture + "文化."));
                 // The menu switch comes last so all changes and messages above apply to the
                 // settlement before the town menu reads it again.
                 GameMenu.SwitchToMenu("town"); //This manually "resets" the menu back to town status
@@ -172,7 +172,7 @@ namespace DrabeLor
                     }
 
                 InformationManager.DisplayMessage(new InformationMessage("Your actions anger " + angeredClanCount.ToString() +
-                                                                         " clans of " + ((thisSettlement.Culture)?.ToString()) +
+                                                                         " clans of " + thisSettlement.Culture +
                                                                          " culture."));
                 GameMenu.SwitchToMenu("castle"); //This manually "resets" the menu back to castle status
             }
